@@ -9,6 +9,7 @@ namespace Ixvatro.Biml.AdfEmitter
     using Biml.AdfEmitter.Translators.Dataflow;
     using Biml.AdfEmitter.Translators.IntegrationRuntimes;
     using Biml.AdfEmitter.Translators.LinkedServices;
+    using Biml.AdfEmitter.Translators.Pipelines;
     using Biml.AdfEmitter.Translators.Triggers;
     using Ixvatro.Languages.Biml.DataFactory;
     using Ixvatro.Languages.Biml.Platform;
@@ -57,7 +58,7 @@ namespace Ixvatro.Biml.AdfEmitter
 				if ((buildModes & AdfBuildMode.ArmTemplate) == AdfBuildMode.ArmTemplate)
 				{
 					var context = new Context(RunnableContext, projIR.CompilerSettings["TargetPath"].ToString(),
-						AdfVersion.V2, true, includeBimlFlex);
+						AdfVersion.AdfV2, true, includeBimlFlex);
 
 					var dataFactoryManager = EmitDataFactory(context, dataFactory);
 					
@@ -76,7 +77,7 @@ namespace Ixvatro.Biml.AdfEmitter
 				if ((buildModes & AdfBuildMode.Json) == AdfBuildMode.Json)
 				{
 					var context = new Context(RunnableContext, projIR.CompilerSettings["TargetPath"].ToString(),
-						AdfVersion.V2, false, includeBimlFlex);
+						AdfVersion.AdfV2, false, includeBimlFlex);
 					var dataFactoryManager = EmitDataFactory(context, dataFactory);
 
 					var writePath = Path.Combine(projIR.CompilerSettings["TargetPath"].ToString(), "DataFactories", dataFactory.Name, "multipleJsonFiles");
