@@ -51,41 +51,46 @@ namespace Ixvatro.Biml.AdfEmitter
 			var overrideReadOnly = VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems;
 			VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = true;
 
-			foreach (var dataFactory in astRootNode.DataFactories)
+			try
 			{
-				var buildModes = projIR.CompilerSettings.ContainsKey("AdfBuildMode") ? (AdfBuildMode) projIR.CompilerSettings["AdfBuildMode"] : AdfBuildMode.None;
-
-				if ((buildModes & AdfBuildMode.ArmTemplate) == AdfBuildMode.ArmTemplate)
+				foreach (var dataFactory in astRootNode.DataFactories)
 				{
-					var context = new Context(RunnableContext, projIR.CompilerSettings["TargetPath"].ToString(),
-						AdfVersion.AdfV2, true, includeBimlFlex);
+					var buildModes = projIR.CompilerSettings.ContainsKey("AdfBuildMode") ? (AdfBuildMode) projIR.CompilerSettings["AdfBuildMode"] : AdfBuildMode.None;
 
-					var dataFactoryManager = EmitDataFactory(context, dataFactory);
-					
-					foreach (var globalParameter in dataFactory.GlobalParameters)
+					if ((buildModes & AdfBuildMode.ArmTemplate) == AdfBuildMode.ArmTemplate)
 					{
-						dataFactoryManager.ArmTemplateManager.RegisterParameter("default_properties", $"{ globalParameter.Name }_value", globalParameter.Value);
+						var context = new Context(RunnableContext, projIR.CompilerSettings["TargetPath"].ToString(),
+							AdfVersion.AdfV2, true, includeBimlFlex);
+
+						var dataFactoryManager = EmitDataFactory(context, dataFactory);
+						
+						foreach (var globalParameter in dataFactory.GlobalParameters)
+						{
+							dataFactoryManager.ArmTemplateManager.RegisterParameter("default_properties", $"{ globalParameter.Name }_value", globalParameter.Value);
+						}
+
+						var writePath = Path.Combine(projIR.CompilerSettings["TargetPath"].ToString(), "DataFactories", dataFactory.Name);
+						dataFactoryManager.WriteArmTemplate(context, writePath);
+
+						var linkedTemplatesPath = Path.Combine(projIR.CompilerSettings["TargetPath"].ToString(), "DataFactories", dataFactory.Name, "linkedTemplates");
+						dataFactoryManager.WriteMultipartArmTemplate(context, linkedTemplatesPath);
 					}
 
-					var writePath = Path.Combine(projIR.CompilerSettings["TargetPath"].ToString(), "DataFactories", dataFactory.Name);
-					dataFactoryManager.WriteArmTemplate(context, writePath);
+					if ((buildModes & AdfBuildMode.Json) == AdfBuildMode.Json)
+					{
+						var context = new Context(RunnableContext, projIR.CompilerSettings["TargetPath"].ToString(),
+							AdfVersion.AdfV2, false, includeBimlFlex);
+						var dataFactoryManager = EmitDataFactory(context, dataFactory);
 
-					var linkedTemplatesPath = Path.Combine(projIR.CompilerSettings["TargetPath"].ToString(), "DataFactories", dataFactory.Name, "linkedTemplates");
-					dataFactoryManager.WriteMultipartArmTemplate(context, linkedTemplatesPath);
-				}
-
-				if ((buildModes & AdfBuildMode.Json) == AdfBuildMode.Json)
-				{
-					var context = new Context(RunnableContext, projIR.CompilerSettings["TargetPath"].ToString(),
-						AdfVersion.AdfV2, false, includeBimlFlex);
-					var dataFactoryManager = EmitDataFactory(context, dataFactory);
-
-					var writePath = Path.Combine(projIR.CompilerSettings["TargetPath"].ToString(), "DataFactories", dataFactory.Name, "multipleJsonFiles");
-					dataFactoryManager.WriteMultipleJsonFiles(writePath);
+						var writePath = Path.Combine(projIR.CompilerSettings["TargetPath"].ToString(), "DataFactories", dataFactory.Name, "multipleJsonFiles");
+						dataFactoryManager.WriteMultipleJsonFiles(writePath);
+					}
 				}
 			}
-
-			VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = overrideReadOnly;
+			finally
+			{
+				VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = overrideReadOnly;
+			}
 
 			return predecessorIR;
 		}

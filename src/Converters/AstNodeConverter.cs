@@ -98,7 +98,7 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 			reader.DateParseHandling = DateParseHandling.None;
 			JObject jObject = JObject.Load(reader);
 			object result = Create(objectType, jObject, null);
-			Populate(jObject, result, objectType);
+			Populate(jObject, result, result.GetType());
 			// Runs after Populate because a guid may be referenced before the node that declares
 			// it. References with no matching guid stay unset. Both tables live on this instance,
 			// so they carry over between reads.
@@ -111,11 +111,12 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 
 		public object CreateTypeProperty(KeyValuePair<string, JToken> pair, IFrameworkItem parent)
 		{
-			// Value holds the JS-encoded string form, and RawData keeps the original token.
+			// Value holds the JS-encoded string form (compact JSON text for an object or array), and
+			// RawData keeps the original token.
 			return new TypeProperty(parent)
 			{
 				Name = pair.Key,
-				Value = JsonEncoding.EncodeJSString(pair.Value.ToObject<string>()),
+				Value = JsonEncoding.EncodeJSString(pair.Value is JContainer ? pair.Value.ToString(Formatting.None) : pair.Value.ToObject<string>()),
 				RawData = pair.Value
 			};
 		}
@@ -262,17 +263,17 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 						// members are populated.
 						object obj2 = Create(property.PropertyType, jToken2 as JObject, obj);
 						obj.GetType().GetProperty(text, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.IgnoreCase).SetValue(obj, obj2);
-						Populate(jToken2 as JObject, obj2, property.PropertyType);
+						Populate(jToken2 as JObject, obj2, obj2.GetType());
 					}
 					if (!(jToken2 is JArray))
 					{
 						continue;
 					}
-					if (!(obj.GetType().GetProperty(text).GetValue(obj, null) is IList list2) || !property.PropertyType.GenericTypeArguments.Any())
+					if (!(property.GetValue(obj, null) is IList list2) || !property.PropertyType.GenericTypeArguments.Any())
 					{
 						// An array on a string property is joined with no separator, so ["a","b"]
 						// becomes "ab".
-						if (obj.GetType().GetProperty(text).PropertyType == typeof(string))
+						if (property.PropertyType == typeof(string))
 						{
 							string value = string.Join("", jToken2.Children());
 							property.SetValue(obj, value);
@@ -288,7 +289,7 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 						{
 							object obj3 = Create(type2, jtok as JObject, obj);
 							list2.Add(obj3);
-							Populate(jtok as JObject, obj3, type2);
+							Populate(jtok as JObject, obj3, obj3.GetType());
 						}
 						else
 						{

@@ -27,6 +27,7 @@ namespace Ixvatro.Biml.AdfEmitter.IR
 		public Context(RunnableContext runnableContext, string targetPath, AdfVersion adfVersion, bool emitArmTemplate, bool enableBimlFlex)
 		{
 			RunnableContext = runnableContext;
+			AdfVersion = adfVersion;
 			TargetPath = targetPath;
 			EmitArmTemplate = emitArmTemplate;
 			EnableBimlFlex = enableBimlFlex;
