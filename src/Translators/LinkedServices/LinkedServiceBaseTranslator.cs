@@ -1,7 +1,6 @@
 namespace Ixvatro.Biml.AdfEmitter.Translators.LinkedServices
 {
 	using System.Collections.Generic;
-	using System.Linq;
 	using Biml.AdfEmitter.IR;
 	using Biml.AdfEmitter.Model;
 	using Ixvatro.Languages.Biml.DataFactory;
