@@ -104,7 +104,7 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 			// so they carry over between reads.
 			foreach (BindingObject item in _bindingObjects.Where((BindingObject x) => _guidTable.ContainsKey(x.targetGuid)))
 			{
-				item.sourceProperty.SetValue(item.soureObject, _guidTable[item.targetGuid]);
+				item.sourceProperty.SetValue(item.sourceObject, _guidTable[item.targetGuid]);
 			}
 			return result;
 		}
@@ -238,7 +238,7 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 							_bindingObjects.Add(new BindingObject
 							{
 								sourceProperty = property,
-								soureObject = obj as AstNode,
+								sourceObject = obj as AstNode,
 								targetGuid = jToken2.ToString()
 							});
 						}

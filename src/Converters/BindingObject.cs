@@ -10,7 +10,7 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 	{
 		public PropertyInfo sourceProperty;
 
-		public AstNode soureObject;
+		public AstNode sourceObject;
 
 		public string targetGuid;
 	}
