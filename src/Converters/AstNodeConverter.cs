@@ -56,10 +56,8 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 		/// </summary>
 		private static IEnumerable<Type> GetTypes(System.Reflection.Assembly assembly, bool publicOnly = true)
 		{
-			Type[] types = assembly.GetTypes();
 			List<Type> returnTypes = new List<Type>();
-			Type[] array = types;
-			foreach (Type type in array)
+			foreach (Type type in assembly.GetTypes())
 			{
 				if (type.IsEnum || type.IsInterface || type.IsGenericTypeDefinition)
 				{
@@ -139,13 +137,13 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 				{
 					if (item.Value is JObject subObject)
 					{
-						NestedTypeProperty nestedTypeProperty2 = new NestedTypeProperty(nestedTypeProperty);
-						nestedTypeProperty2.Name = item.Key;
+						NestedTypeProperty subProperty = new NestedTypeProperty(nestedTypeProperty);
+						subProperty.Name = item.Key;
 						foreach (KeyValuePair<string, JToken> subItem in subObject)
 						{
-							nestedTypeProperty2.Properties.Add(CreateTypeProperty(subItem, nestedTypeProperty2) as TypeProperty);
+							subProperty.Properties.Add(CreateTypeProperty(subItem, subProperty) as TypeProperty);
 						}
-						nestedTypeProperty.Properties.Add(nestedTypeProperty2);
+						nestedTypeProperty.Properties.Add(subProperty);
 					}
 					else
 					{
@@ -176,7 +174,7 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 					{
 						list.Add(CreateTypeProperty(item, obj as IFrameworkItem));
 					}
-					else if (jToken is JObject jObject2 && jObject2.Children().Any())
+					else if (jToken is JObject childObject && childObject.Children().Any())
 					{
 						list.Add(CreateNestedTypeProperty(name, jToken, obj as IFrameworkItem));
 					}
@@ -186,50 +184,49 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 						{
 							Name = item.Key
 						};
-						JArray jArray2 = jToken as JArray;
 						list.Add(typePropertyList);
-						foreach (JToken item2 in jArray2)
+						foreach (JToken element in jArray)
 						{
-							if (item2.Type != JTokenType.Object)
+							if (element.Type != JTokenType.Object)
 							{
 								// Array elements have no key, so scalar items get an empty name.
-								typePropertyList.Properties.Add(CreateTypeProperty(new KeyValuePair<string, JToken>("", item2), typePropertyList) as TypeProperty);
+								typePropertyList.Properties.Add(CreateTypeProperty(new KeyValuePair<string, JToken>("", element), typePropertyList) as TypeProperty);
 							}
 							else
 							{
-								typePropertyList.Properties.Add(CreateNestedTypeProperty("", item2, typePropertyList) as NestedTypeProperty);
+								typePropertyList.Properties.Add(CreateNestedTypeProperty("", element, typePropertyList) as NestedTypeProperty);
 							}
 						}
 					}
 				}
 				return;
 			}
-			foreach (KeyValuePair<string, JToken> item3 in jObject)
+			foreach (KeyValuePair<string, JToken> member in jObject)
 			{
-				JToken jToken2 = item3.Value;
+				JToken token = member.Value;
 				// The first character is upper-cased to match property names. An empty key throws
 				// here.
-				string text = char.ToUpper(item3.Key[0]) + item3.Key.Substring(1);
-				System.Reflection.PropertyInfo property = type.GetProperty(text, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.IgnoreCase);
-				if (text == "Guid")
+				string propertyName = char.ToUpper(member.Key[0]) + member.Key.Substring(1);
+				System.Reflection.PropertyInfo property = type.GetProperty(propertyName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.IgnoreCase);
+				if (propertyName == "Guid")
 				{
 					// A "Guid" member is not set as a property. It registers the object for later
 					// reference binding, and a repeated guid throws from Dictionary.Add.
-					_guidTable.Add(jToken2.ToString(), obj as AstNode);
+					_guidTable.Add(token.ToString(), obj as AstNode);
 				}
 				else
 				{
-					if (!(property != null))
+					if (property == null)
 					{
 						continue;
 					}
 					// The explicit-set flag is raised even when the value below turns out empty
 					// and is skipped.
-					if (type.GetProperty("Is" + property.Name + "ExplicitlySet") is System.Reflection.PropertyInfo pr)
+					if (type.GetProperty("Is" + property.Name + "ExplicitlySet") is System.Reflection.PropertyInfo explicitlySetProperty)
 					{
-						pr.SetValue(obj, true);
+						explicitlySetProperty.SetValue(obj, true);
 					}
-					if (!(jToken2 is JObject) && !(jToken2 is JArray) && !string.IsNullOrEmpty(jToken2.ToString()) && jToken2.ToString().Trim() != "[]")
+					if (!(token is JObject) && !(token is JArray) && !string.IsNullOrEmpty(token.ToString()) && token.ToString().Trim() != "[]")
 					{
 						// A scalar on a node-typed property is a guid reference. It is bound in
 						// ReadJson once all guids are known.
@@ -239,61 +236,60 @@ namespace Ixvatro.Biml.AdfEmitter.Converters
 							{
 								sourceProperty = property,
 								sourceObject = obj as AstNode,
-								targetGuid = jToken2.ToString()
+								targetGuid = token.ToString()
 							});
 						}
-						else if (text != "ScopedName")
+						else if (propertyName != "ScopedName")
 						{
 							if (property.PropertyType.IsEnum)
 							{
 								// Only the part after the last dot is parsed, so "Kind.Value" and
 								// "Value" both give Value. Enum.Parse is case-sensitive and throws
 								// on unknown names.
-								property.SetValue(obj, Enum.Parse(property.PropertyType, jToken2.ToString().Split(new char[1] { '.' }).Last()));
+								property.SetValue(obj, Enum.Parse(property.PropertyType, token.ToString().Split('.').Last()));
 							}
 							else
 							{
-								property.SetValue(obj, jToken2.ToObject(property.PropertyType));
+								property.SetValue(obj, token.ToObject(property.PropertyType));
 							}
 						}
 					}
-					if (jToken2 is JObject)
+					if (token is JObject tokenObject)
 					{
 						// The child is created with obj as parent and assigned before its own
 						// members are populated.
-						object obj2 = Create(property.PropertyType, jToken2 as JObject, obj);
-						obj.GetType().GetProperty(text, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.IgnoreCase).SetValue(obj, obj2);
-						Populate(jToken2 as JObject, obj2, obj2.GetType());
+						object child = Create(property.PropertyType, tokenObject, obj);
+						property.SetValue(obj, child);
+						Populate(tokenObject, child, child.GetType());
 					}
-					if (!(jToken2 is JArray))
+					if (!(token is JArray))
 					{
 						continue;
 					}
-					if (!(property.GetValue(obj, null) is IList list2) || !property.PropertyType.GenericTypeArguments.Any())
+					if (!(property.GetValue(obj, null) is IList itemList) || !property.PropertyType.GenericTypeArguments.Any())
 					{
 						// An array on a string property is joined with no separator, so ["a","b"]
 						// becomes "ab".
 						if (property.PropertyType == typeof(string))
 						{
-							string value = string.Join("", jToken2.Children());
-							property.SetValue(obj, value);
+							property.SetValue(obj, string.Join("", token.Children()));
 						}
 						continue;
 					}
 					// Items are appended to the list the property already holds. Node-typed items
 					// recurse, and the others use ToObject.
-					foreach (JToken jtok in (IEnumerable<JToken>)jToken2)
+					foreach (JToken jtok in token)
 					{
-						Type type2 = property.PropertyType.GenericTypeArguments.First();
-						if (_astNode.IsAssignableFrom(type2))
+						Type itemType = property.PropertyType.GenericTypeArguments.First();
+						if (_astNode.IsAssignableFrom(itemType))
 						{
-							object obj3 = Create(type2, jtok as JObject, obj);
-							list2.Add(obj3);
-							Populate(jtok as JObject, obj3, obj3.GetType());
+							object listItem = Create(itemType, jtok as JObject, obj);
+							itemList.Add(listItem);
+							Populate(jtok as JObject, listItem, listItem.GetType());
 						}
 						else
 						{
-							list2.Add(jtok.ToObject(type2));
+							itemList.Add(jtok.ToObject(itemType));
 						}
 					}
 				}
